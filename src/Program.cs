@@ -19,10 +19,8 @@ namespace FreestylerConsoleApplication
             int code = -1;
             byte code_option = 0x01;
             //parse argumet sequence
-            string paramstr = String.Join(" ", args);
-            // Splitting on '-' also cuts any value that itself contains a dash, such as a sequence
-            // name or a negative number.
-            string[] strings = paramstr.Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
+            string paramstr = String.Concat(args.Select(a => " " + a));
+            string[] strings = paramstr.Split(new string[] { " -" }, StringSplitOptions.RemoveEmptyEntries);
             Dictionary<string, string> dict;
             try
             {

@@ -42,7 +42,7 @@ namespace FreestylerConsoleApplication.Tests
         }
 
         [Theory]
-        [InlineData("-slot=3 -options=2 -sequence=show", "03show.chb", "03 02", 508)]
+        [InlineData("-sequence=intro-2 -slot=3 -options=2", "03intro-2.chb", "03 02", 508)]
         [InlineData("-slot=12 -sequence=show", "12show.chb", "0c 00", 517)]
         public void SequenceIsLoadedSetAndPlayed(string arguments, string load, string options, int command)
         {
