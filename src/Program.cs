@@ -154,8 +154,8 @@ namespace FreestylerConsoleApplication
         {
 
             // The object is pinned only long enough to read its address; once freed the garbage
-            // collector may move the array, so the returned address is valid only while nothing
-            // triggers a collection before SendMessage copies the data.
+            // collector may move the array, so the caller keeps its own pin until SendMessage
+            // has copied the data.
             System.Runtime.InteropServices.GCHandle GC =
                 System.Runtime.InteropServices.GCHandle.Alloc
                 (o, System.Runtime.InteropServices.GCHandleType.Pinned);
@@ -173,6 +173,7 @@ namespace FreestylerConsoleApplication
         public void sendByteMessage(byte[] DMXvalues, int functionCode)
         {
             COPYDATASTRUCT strct;
+            GCHandle pin = GCHandle.Alloc(DMXvalues, GCHandleType.Pinned);
             strct.dwData = functionCode; //functionCode
             strct.lpData = sendmessage.VarPtr(DMXvalues);
             strct.cbData = DMXvalues.Length;
@@ -182,6 +183,7 @@ namespace FreestylerConsoleApplication
             {
                 sendmessage.SendMessage(fs, sendmessage.WM_COPY, 0, ref strct);
             }
+            pin.Free();
         }
 
         //get freestyler command number and it's parameter
