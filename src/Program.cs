@@ -14,7 +14,7 @@ namespace FreestylerConsoleApplication
             int slot = 0;
             int start = -1;
             int stop = -1;
-            String sequen = "";
+            String sequence = "";
             byte options = 0x00;
             int code = -1;
             byte code_option = 0x01;
@@ -32,7 +32,7 @@ namespace FreestylerConsoleApplication
                 if (dict.ContainsKey("start")) { int.TryParse(dict["start"], out start); }
                 if (dict.ContainsKey("stop")) { int.TryParse(dict["stop"], out stop); }
                 if (dict.ContainsKey("options")) { byte.TryParse(dict["options"], out options); }
-                if (dict.ContainsKey("sequence")) { sequen = dict["sequence"]; }
+                if (dict.ContainsKey("sequence")) { sequence = dict["sequence"]; }
                 if (dict.ContainsKey("code")) { int.TryParse(dict["code"], out code); }
                 if (dict.ContainsKey("value")) { byte.TryParse(dict["value"], out code_option); }
                 if (dict.ContainsKey("blackout")) //do blackout
@@ -67,13 +67,13 @@ namespace FreestylerConsoleApplication
             {
                 slot_str = slot.ToString();
             }
-            if (sequen.Length > 0)
+            if (sequence.Length > 0)
             {
                 
                 // new format selects a slot in addition to sequence name
 
                 // load the sequence into the slot
-                byte[] seqmsg1 = System.Text.Encoding.ASCII.GetBytes(slot_str + sequen + ".chb");
+                byte[] seqmsg1 = System.Text.Encoding.ASCII.GetBytes(slot_str + sequence + ".chb");
                 // set the options
                 byte[] seqmsg2 = {Convert.ToByte(slot_str), options};
                 // send sequence playing command messages (otherwise we can't 
