@@ -131,7 +131,7 @@ namespace FreestylerConsoleApplication
         }
 
         // For WM_COPYDATA message next are necessary
-        const int WM_COPY = 0x004A; // copy string
+        const int WM_COPYDATA = 0x004A; // copy string
 
         const int WM_USER = 0x400; // to the parent for user
 
@@ -181,7 +181,7 @@ namespace FreestylerConsoleApplication
 
             if (fs != 0)
             {
-                sendmessage.SendMessage(fs, sendmessage.WM_COPY, 0, ref strct);
+                sendmessage.SendMessage(fs, sendmessage.WM_COPYDATA, 0, ref strct);
             }
             pin.Free();
         }
