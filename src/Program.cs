@@ -156,13 +156,13 @@ namespace FreestylerConsoleApplication
             // The object is pinned only long enough to read its address; once freed the garbage
             // collector may move the array, so the caller keeps its own pin until SendMessage
             // has copied the data.
-            System.Runtime.InteropServices.GCHandle GC =
+            System.Runtime.InteropServices.GCHandle handle =
                 System.Runtime.InteropServices.GCHandle.Alloc
                 (o, System.Runtime.InteropServices.GCHandleType.Pinned);
 
-            System.IntPtr retVal = GC.AddrOfPinnedObject();
+            System.IntPtr retVal = handle.AddrOfPinnedObject();
 
-            GC.Free();
+            handle.Free();
 
             // ToInt32 throws OverflowException in a 64-bit process if the address exceeds the int
             // range, so this relies on running as a 32-bit process.
