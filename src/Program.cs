@@ -190,9 +190,7 @@ namespace FreestylerConsoleApplication
         public void sendCommandMessage(int command, int value)
         {
             int fs = freestylerConnected();
-            // The window is looked up a second time here, but the handle from the first lookup is
-            // the one used for sending.
-            if (freestylerConnected() != 0)
+            if (fs != 0)
             {
                 sendmessage.SendMessage(fs, sendmessage.WM_USER, command, value);
             }
